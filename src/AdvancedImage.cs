@@ -252,8 +252,8 @@ namespace GUIEngine
             _effect = (ImageEffect)Convert.ToInt32((node.Attributes["Effect"].Value));
             _angle = Convert.ToSingle(node.Attributes["Angle"].Value);
             RenderMode = (ERenderMode)Convert.ToInt32(node.Attributes["RenderMode"].Value);
-            _frames = Convert.ToInt32(node.Attributes["Frames"].Value);
-            _framePlayTime = Convert.ToSingle(node.Attributes["FramePlayTime"].Value);
+            Frames = Convert.ToInt32(node.Attributes["Frames"].Value);
+            FramePlayTime = Convert.ToSingle(node.Attributes["FramePlayTime"].Value);
             SrcRegion = ReadRect(node, "SrcRegion");
             BlendColor = ReadColor(node, "BlendColor");
             base.Load(node, version);

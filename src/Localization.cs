@@ -224,7 +224,7 @@ namespace GUIEngine
                 _currentFonts = new Font[Display.FontNames.Length];
                 for (int c = 0; c < _currentFonts.Length; c++)
                 {
-                    string des = contentRoot + @"locale\" + Display.FontNames[c] + "_" + CurrentLanguageName;
+                    string des = contentRoot + "locale/" + Display.FontNames[c] + "_" + CurrentLanguageName;
                     string inf = des + ".inf";
 
                     if (File.Exists(inf))

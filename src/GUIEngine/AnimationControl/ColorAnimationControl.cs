@@ -16,6 +16,14 @@ namespace GUIEngine.AnimationControl {
             _currenttime = 0.0f;
         }
 
+        public override void Start() {
+        }
+
+        public override void Stop() {
+            Dispose();
+            _page.Color = _targetColor;
+        }
+
         protected override void UpdateImpl(float deltatime) {
             _currenttime += deltatime;
             if (_currenttime > TotalTime && TotalTime > 0) {

@@ -64,6 +64,13 @@ namespace GUIEngine.AnimationControl {
             _currenttime = 0.0f;
         }
 
+        public override void Start() {
+        }
+
+        public override void Stop() {
+            Dispose();
+        }
+
         protected override void UpdateImpl(float deltatime) {
             _currenttime += deltatime;
             if (_currenttime > TotalTime) {

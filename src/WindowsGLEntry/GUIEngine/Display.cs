@@ -412,7 +412,7 @@ namespace GUIEngine
             }
             else
             {
-                spriteEffect = effect;
+                spriteEffect = (SpriteEffects)effect;
             }
             Rectangle centerdDstRect = new Rectangle(
                 dstRect.X + dstRect.Width / 2,
@@ -746,7 +746,7 @@ namespace GUIEngine
             }
             else
             {
-                spriteEffect = effect;
+                spriteEffect = (SpriteEffects)effect;
             }
             Rectangle centerdDstRect = new Rectangle(
                 dstRect.X + dstRect.Width / 2,
@@ -786,7 +786,7 @@ namespace GUIEngine
             }
             else
             {
-                spriteEffect = effect;
+                spriteEffect = (SpriteEffects)effect;
             }
             Rectangle centerdDstRect = new Rectangle(
                 dstRect.X + dstRect.Width / 2,

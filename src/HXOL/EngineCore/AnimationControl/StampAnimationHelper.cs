@@ -29,7 +29,7 @@ namespace GUIEngine.AnimationControl
         }
 
         protected override string GetParamStringImpl() {
-            return String.Format("{0},{1},{2}", TargetPosition.X, TargetPosition.Y, TargetFontSize);
+            return String.Format("{0}\t{1}\t{2}", TargetPosition.X, TargetPosition.Y, TargetFontSize);
         }
 
         public override bool ParseParamImpl(string[] param, int from) {
