@@ -62,9 +62,9 @@ namespace GUIEngine
                 Vector2 start = new Vector2(left, top);
                 for (int i = 0; i < _maxlines; i++)
                 {
-                    if (i >= _index)
+                    if (_messages[(_index - i - 1 + _maxlines) % _maxlines] == string.Empty)
                         break;
-                    _spriteBatch.DrawString(_spriteFont, _messages[(_index - i - 1) % _maxlines], start, LogColor);
+                    _spriteBatch.DrawString(_spriteFont, _messages[(_index - i - 1 + _maxlines) % _maxlines], start, LogColor);
                     start.Y += lineoffset;
                 }
             }

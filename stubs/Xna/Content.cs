@@ -1,5 +1,5 @@
-// Stand-in for XNA 3.1's ContentManager and ResourceContentManager. Textures are DDS files whose
-// header gives their size; an effect or a sprite font is a blank placeholder that is only looked up.
+// Stand-in for XNA 3.1's ContentManager and ResourceContentManager; it draws nothing. Textures are DDS
+// files whose header gives their size; an effect or a sprite font is a blank placeholder, only looked up.
 using System;
 using System.IO;
 using System.Resources;

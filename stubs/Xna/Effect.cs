@@ -1,4 +1,4 @@
-// Stand-in for XNA 3.1's Effect. It compiles and runs no shader: a begun pass tells the device
+// Stand-in for XNA 3.1's Effect. It draws nothing and runs no shader: a begun pass tells the device
 // which technique is in force, so that the draws record it.
 using System;
 using System.Collections.Generic;
@@ -130,11 +130,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(Vector4 value)
         {
             _value = value;
-        }
-
-        public Vector4 GetValueVector4()
-        {
-            return _value;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for XNA 3.1: the namespaces the GUI engine imports and uses nothing from.
+// Stand-in for XNA 3.1, which draws nothing: the namespaces the GUI engine imports and uses nothing from.
 namespace Microsoft.Xna.Framework.Audio
 {
     internal class Namespace

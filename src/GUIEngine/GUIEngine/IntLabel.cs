@@ -163,7 +163,7 @@ namespace GUIEngine
         protected override void Load(XmlNode node, int version)
         {
             _value = Convert.ToInt32(ReadString(node, "Value"));
-            _timeFormat = Convert.ToBoolean(ReadString(node,"TimeFormat"));
+            TimeFormat = Convert.ToBoolean(ReadString(node,"TimeFormat"));
             base.Load(node, version);
         }
 

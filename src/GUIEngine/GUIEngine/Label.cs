@@ -350,7 +350,7 @@ namespace GUIEngine
                             if (imginfo == null)
                             {
                                 i = k;
-                                startx = i;
+                                startx = i + 1;
                                 break;
                             }
 

@@ -43,6 +43,7 @@ namespace GUIEngine.AnimationControl
             _currenttime += deltatime;
             if (_currenttime > TotalTime && TotalTime > 0)
             {
+                _currenttime = TotalTime;
                 if (_onArrived != null)
                 {
                     _onArrived();

@@ -978,7 +978,7 @@ namespace GUIEngine
             }
             else
             {
-                return node2.InnerXml;
+                return node2.InnerText;
             }
         }
 
