@@ -158,8 +158,8 @@ namespace Microsoft.Xna.Framework.Graphics
                     Call, Primitive, PrimitiveCount, Texture, Technique,
                     Positions[0].X, Positions[0].Y, Colors[0], Viewport);
             }
-            return string.Format("{0} texture={1} text={2} dest={3} src={4} color={5} technique={6} viewport={7}",
-                Call, Texture, Text, Destination, Source, Color, Technique, Viewport);
+            return string.Format("{0} texture={1}{2} dest={3} src={4} color={5} technique={6} viewport={7}",
+                Call, Texture, Text == null ? "" : " text=\"" + Text + "\"", Destination, Source, Color, Technique, Viewport);
         }
     }
 
