@@ -291,7 +291,6 @@ namespace GUIEngine
             else
             {
                 RenderMode = ERenderMode.Normal;
-                BlendColor = Color;
             }
 
             if (version >= 15)
@@ -301,6 +300,8 @@ namespace GUIEngine
             }
 
             base.Load(reader, version);
+            if (version < 10)
+                BlendColor = Color;
         }
 
         public void _Load(BinaryReader reader, int version)

@@ -25,6 +25,8 @@ namespace GUIEngine
             set
             {
                 _maxlines = value;
+                while (_messages.Count < _maxlines)
+                    _messages.Add(string.Empty);
             }
         }
         public Color LogColor { get; set; }

@@ -186,6 +186,10 @@ namespace GUIEngine.Tests
                 hud.WriteLine(Log.Category.Debug, "debug kept");
                 Assert.Equal(new[] { "debug kept", "warning kept", "line 11" },
                     game.Draw(root).Select(r => r.Text).Take(3));
+                // raising MaxLines past the slots Display made gives room for that many lines
+                hud.MaxLines = 12;
+                Log.Instance.Warn("room for twelve");
+                Assert.Equal("room for twelve", game.Draw(root).First().Text);
             }
         }
     }

@@ -162,6 +162,25 @@ namespace GUIEngine.Tests
 
                 Assert.Equal(("Old", "old", 40, Display.FontNames[2], true, new Point(4, 5), new Color(1, 2, 3, 4), 9),
                     (label.Text, label.Name, label.FontSize, label.Font, label.Italic, label.ShadowPosition, label.Color, label.ID));
+
+                using (BinaryWriter writer = new BinaryWriter(File.Create(game.UiPath("old1.ui"))))
+                {
+                    writer.Write(1);                          // file version
+                    writer.Write((int)Page.Type.AdvancedImage);
+                    writer.Write(new byte[20]);               // AdvancedImage: effect, source region
+                    writer.Write("a.dds");                    // ImageBase: file, blended before version 3
+                    writer.Write(true);
+                    writer.Write("old");                      // Page: name, region, colour, visible, clip, layer, children
+                    writer.Write(new byte[16]);
+                    writer.Write(new byte[] { 10, 20, 30, 200 });
+                    writer.Write(true);
+                    writer.Write(false);
+                    writer.Write(0);
+                    writer.Write(0);
+                }
+
+                // before version 10 the blend colour is the page's colour
+                Assert.Equal(new Color(10, 20, 30, 200), Assert.IsType<AdvancedImage>(Page.FromFile("old1.ui")).BlendColor);
             }
         }
 

@@ -144,7 +144,7 @@ namespace GUIEngine
                 foreach (SubPageInfo si in subPages)
                 {
                     si.thepage.LocalRegion = new Rectangle(WorldLocation.X + si.startx, WorldLocation.Y + si.starty * base.FontSize / 64, si.width * base.FontSize / 64, si.height * base.FontSize / 64);
-                    si.thepage.WorldLocation = new Point(WorldLocation.X + si.startx, WorldLocation.Y + si.starty);
+                    si.thepage.WorldLocation = new Point(WorldLocation.X + si.startx + _textleft, WorldLocation.Y + si.starty + _texttop);
                     si.thepage.Alpha = Alpha;
                     si.thepage.Draw(display, deltaTime);
                 }
