@@ -13,6 +13,7 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum TextureFilter { Linear }
     public enum SaveStateMode { None }
     public enum SpriteBlendMode { None, AlphaBlend, Additive }
+    public enum SpriteSortMode { Deferred, Immediate }
     public enum PrimitiveType { TriangleList, TriangleStrip, TriangleFan }
     public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 256 }
     public enum VertexElementFormat { Vector2, Vector3, Color }

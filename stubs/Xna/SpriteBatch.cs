@@ -1,6 +1,10 @@
 // Stand-in for XNA 3.1's SpriteBatch, Texture2D and SpriteFont. It draws nothing: each draw is
-// recorded on the GraphicsDevice.
+// recorded on the GraphicsDevice, as XNA would draw it. A Deferred batch (the default) applies its
+// blend states and its own shader at End, where its draws are recorded with technique -1; an
+// Immediate one applies them at Begin and records each draw at once, under any states and effect
+// pass set after Begin.
 using System;
+using System.Collections.Generic;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
@@ -31,6 +35,9 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private GraphicsDevice _device;
         private bool _begun;
+        private SpriteBlendMode _blendMode;
+        private SpriteSortMode _sortMode;
+        private List<DrawRecord> _deferred = new List<DrawRecord>();
 
         public SpriteBatch(GraphicsDevice graphicsDevice)
         {
@@ -41,11 +48,22 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void Begin(SpriteBlendMode blendMode)
         {
+            Begin(blendMode, SpriteSortMode.Deferred, SaveStateMode.None);
+        }
+
+        public void Begin(SpriteBlendMode blendMode, SpriteSortMode sortMode, SaveStateMode stateMode)
+        {
             if (_begun)
             {
                 throw new InvalidOperationException("Begin cannot be called again until End has been called.");
             }
             _begun = true;
+            _blendMode = blendMode;
+            _sortMode = sortMode;
+            if (sortMode == SpriteSortMode.Immediate)
+            {
+                ApplyStates();
+            }
         }
 
         public void End()
@@ -55,6 +73,23 @@ namespace Microsoft.Xna.Framework.Graphics
                 throw new InvalidOperationException("Begin must be called before End.");
             }
             _begun = false;
+            if (_sortMode == SpriteSortMode.Deferred)
+            {
+                ApplyStates();
+                foreach (DrawRecord record in _deferred)
+                {
+                    record.Viewport = _device.Viewport;
+                    _device.Records.Add(record);
+                }
+                _deferred.Clear();
+            }
+        }
+
+        private void ApplyStates()
+        {
+            _device.RenderState.AlphaBlendEnable = _blendMode != SpriteBlendMode.None;
+            _device.RenderState.SourceBlend = Blend.SourceAlpha;
+            _device.RenderState.DestinationBlend = _blendMode == SpriteBlendMode.Additive ? Blend.One : Blend.InverseSourceAlpha;
         }
 
         public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color)
@@ -97,7 +132,15 @@ namespace Microsoft.Xna.Framework.Graphics
             {
                 throw new InvalidOperationException("Begin must be called before " + call + ".");
             }
-            return _device.Record(call);
+            if (_sortMode == SpriteSortMode.Immediate)
+            {
+                return _device.Record(call);
+            }
+            DrawRecord record = new DrawRecord();
+            record.Call = call;
+            record.Technique = -1;
+            _deferred.Add(record);
+            return record;
         }
     }
 }

@@ -598,18 +598,18 @@ namespace GUIEngine
                 switch (mode)
                 {
                     case BlendMode.None:
-                        _spriteBatch.Begin(SpriteBlendMode.None);
+                        _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
                         break;
                     case BlendMode.Additive:
-                        _spriteBatch.Begin(SpriteBlendMode.Additive);
+                        _spriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Immediate, SaveStateMode.None);
                         _spriteBatch.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
                         _spriteBatch.GraphicsDevice.RenderState.DestinationBlend = Blend.One;
                         break;
                     case BlendMode.Translucent:
-                        _spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                        _spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
                         break;
                     case BlendMode.PreAlphaTranslucent:
-                        _spriteBatch.Begin(SpriteBlendMode.Additive);
+                        _spriteBatch.Begin(SpriteBlendMode.Additive, SpriteSortMode.Immediate, SaveStateMode.None);
                         _spriteBatch.GraphicsDevice.RenderState.SourceBlend = Blend.One;
                         _spriteBatch.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
                         break;
@@ -1008,7 +1008,7 @@ namespace GUIEngine
                 FontEx.CharInfo cInfo = font.GetCharinfo(c);
                 if (cInfo == null)
                 {
-                    tmpWidth += 21;
+                    tmpWidth += 22;
                 }
                 else
                 {
@@ -1024,7 +1024,7 @@ namespace GUIEngine
             FontEx.CharInfo cInfo = font.GetCharinfo(c);
             if (cInfo == null)
             {
-                return 32;
+                return 22;
             }
             return cInfo.width;
         }

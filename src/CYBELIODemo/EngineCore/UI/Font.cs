@@ -203,6 +203,7 @@ namespace GUIEngine
                 cinfo.height = info.ReadUInt16();
                 _chars[cinfo.charcode] = cinfo;
             }
+            info.Close();
         }
 
         
