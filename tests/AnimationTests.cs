@@ -34,6 +34,9 @@ namespace GUIEngine.Tests
             SizeAnimationControl sizeControl = new SizeAnimationControl(size, new Point(100, 100), new Point(200, 60), 1.05f, 0f, null);
             StampAnimationControl stampControl = new StampAnimationControl(stamp, Point.Zero, 20, 1.05f, 0f, null);
             Assert.Equal(0, stamp.Alpha);
+            // a stamp whose cycle is shorter than its time stays at its target once the cycle is over
+            Label shortStamp = new Label();
+            new StampAnimationControl(shortStamp, Point.Zero, 20, 1.05f, 0.5f, null);
 
             List<bool> shown = new List<bool>();
             int[] halfway = null;
@@ -43,6 +46,11 @@ namespace GUIEngine.Tests
                 Tick(1);
                 ++ticks;
                 shown.Add(visible.Visible);
+                if (ticks == 1)
+                {
+                    // the first tick eases away from the start, with no jump
+                    Assert.True(color.Color.R < 10 && move.Left < 10 && size.Width < 110);
+                }
                 if (ticks == 5)
                 {
                     halfway = new int[] { alpha.Alpha, color.Color.R, move.Left, size.Width, stamp.Alpha, stamp.FontSize };
@@ -71,6 +79,7 @@ namespace GUIEngine.Tests
             Assert.Equal(new Point(200, 60), new Point(size.Width, size.Height));
             Assert.Equal(255, stamp.Alpha);
             Assert.Equal(20, stamp.FontSize);
+            Assert.Equal((255, 20), (shortStamp.Alpha, shortStamp.FontSize));
 
             // ended controls change nothing more; Revert puts the start values back
             Tick(3);
@@ -246,6 +255,12 @@ namespace GUIEngine.Tests
             Assert.True(pulse.Control.Disposed);
             Assert.Equal(200, box.Alpha);
             box.Alpha = 9;
+            Tick(3);
+            Assert.Equal(9, box.Alpha);
+
+            // StopAll also drops a chain started since the last tick
+            page.RunAnimation("pulse");
+            AnimationControlManager.Instance.StopAll();
             Tick(3);
             Assert.Equal(9, box.Alpha);
         }

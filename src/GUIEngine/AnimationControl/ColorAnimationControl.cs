@@ -32,7 +32,7 @@ namespace GUIEngine.AnimationControl {
                 return;
             }
 
-            float t = (float)(1.0f + Math.Sin(_currenttime / CycleTime * Math.PI / 2.0f - Math.PI / 2.0f) * 0.5f);
+            float t = (float)((1.0f + Math.Sin(_currenttime / CycleTime * Math.PI / 2.0f - Math.PI / 2.0f)) * 0.5f);
             _page.Color = Page.LerpColor(_startColor, _targetColor, t);
         }
 

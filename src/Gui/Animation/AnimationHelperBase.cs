@@ -24,7 +24,7 @@ namespace GUIEngine.AnimationControl
         public bool ParseParam(string param)
         {
             string[] items = param.Split('\t');
-            if (items.Length < 3)
+            if (items.Length < 4)
                 return false;
 
             try

@@ -51,8 +51,8 @@ namespace GUIEngine.AnimationControl
                 Dispose();
             }
 
-            int newx = Convert.ToInt32(_startposition.X + (_targetposition.X - _startposition.X) * (1.0 + Math.Sin((_currenttime / CycleTime) * Math.PI / 2 - Math.PI / 2) * 0.5));
-            int newy = Convert.ToInt32(_startposition.Y + (_targetposition.Y - _startposition.Y) * (1.0 + Math.Sin((_currenttime / CycleTime) * Math.PI / 2 - Math.PI / 2) * 0.5));
+            int newx = Convert.ToInt32(_startposition.X + (_targetposition.X - _startposition.X) * (1.0 + Math.Sin((_currenttime / CycleTime) * Math.PI / 2 - Math.PI / 2)));
+            int newy = Convert.ToInt32(_startposition.Y + (_targetposition.Y - _startposition.Y) * (1.0 + Math.Sin((_currenttime / CycleTime) * Math.PI / 2 - Math.PI / 2)));
             _page.Left = newx;
             _page.Top = newy;
         }

@@ -27,27 +27,32 @@ namespace GUIEngine.AnimationControl {
                     ac.Update(deltatime);
                 }
             }
-            lock(_addedChainedAnimations) {
-                foreach(var t in _addedChainedAnimations) {
-                    _chainedAnimations.Add(t);
+            lock(_chainedAnimations) {
+                lock(_addedChainedAnimations) {
+                    foreach(var t in _addedChainedAnimations) {
+                        _chainedAnimations.Add(t);
+                    }
+                    _addedChainedAnimations.Clear();
                 }
-                _addedChainedAnimations.Clear();
-            }
-            foreach(var t in _chainedAnimations) {
-                t.Update(deltatime);
-            }
-            lock(_removedChainedAnimations) {
-                foreach (var t in _removedChainedAnimations)
-                {
-                    _chainedAnimations.Remove(t);
+                foreach(var t in _chainedAnimations) {
+                    t.Update(deltatime);
                 }
-                _removedChainedAnimations.Clear();
+                lock(_removedChainedAnimations) {
+                    foreach (var t in _removedChainedAnimations)
+                    {
+                        _chainedAnimations.Remove(t);
+                    }
+                    _removedChainedAnimations.Clear();
+                }
             }
         }
 
         public void StopAll() {
             lock(_chainedAnimations){
                 _chainedAnimations.Clear();
+                lock(_addedChainedAnimations) {
+                    _addedChainedAnimations.Clear();
+                }
             }
         }
 
@@ -61,11 +66,15 @@ namespace GUIEngine.AnimationControl {
         }
 
         public void Add(AnimationChain action) {
-            _addedChainedAnimations.Add(action);
+            lock(_addedChainedAnimations) {
+                _addedChainedAnimations.Add(action);
+            }
         }
 
         public void Remove(AnimationChain action) {
-            _removedChainedAnimations.Add(action);
+            lock(_removedChainedAnimations) {
+                _removedChainedAnimations.Add(action);
+            }
         }
     }
 }

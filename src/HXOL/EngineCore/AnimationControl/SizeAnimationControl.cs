@@ -36,8 +36,8 @@ namespace GUIEngine.AnimationControl {
             if (_currenttime > TotalTime && TotalTime>0) {
                 _currenttime = TotalTime;
             }
-            int widthoffset = _startsize.X + Convert.ToInt32((_endsize.X - _startsize.X) * (1 + Math.Sin(_currenttime / CycleTime * Math.PI / 2 - Math.PI / 2) * 0.5));
-            int heightoffset = _startsize.Y + Convert.ToInt32((_endsize.Y - _startsize.Y) * (1 + Math.Sin(_currenttime / CycleTime * Math.PI / 2 - Math.PI / 2) * 0.5));
+            int widthoffset = _startsize.X + Convert.ToInt32((_endsize.X - _startsize.X) * (1 + Math.Sin(_currenttime / CycleTime * Math.PI / 2 - Math.PI / 2)));
+            int heightoffset = _startsize.Y + Convert.ToInt32((_endsize.Y - _startsize.Y) * (1 + Math.Sin(_currenttime / CycleTime * Math.PI / 2 - Math.PI / 2)));
             _page.Left -= (widthoffset - _page.Width) / 2;
             _page.Top -= (heightoffset - _page.Height) / 2;
             _page.Width = widthoffset;

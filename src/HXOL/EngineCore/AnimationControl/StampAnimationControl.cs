@@ -43,11 +43,11 @@ namespace GUIEngine.AnimationControl {
         }
 
         void UpdateAlpha() {
-            _page.Alpha = Convert.ToByte(255 * (1-Math.Cos(_passedtime/CycleTime*Math.PI/2)));
+            _page.Alpha = Convert.ToByte(255 * (1-Math.Cos(Math.Min(_passedtime, CycleTime)/CycleTime*Math.PI/2)));
         }
 
         void UpdateSize() {
-            _page.FontSize = Convert.ToInt32(_targetfontsize * 4 * Math.Cos(_passedtime / CycleTime * Math.PI / 2) + _targetfontsize);
+            _page.FontSize = Convert.ToInt32(_targetfontsize * 4 * Math.Cos(Math.Min(_passedtime, CycleTime) / CycleTime * Math.PI / 2) + _targetfontsize);
         }
     }
     
