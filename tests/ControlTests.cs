@@ -129,6 +129,10 @@ namespace GUIEngine.Tests
             Frame(menu, input, GameKeys.Down);
             Assert.Equal(select, menu.GetLabel(1).ColorSet);
             Assert.Equal(menu.NormalColor, menu.GetLabel(0).ColorSet);
+            menu.Enabled = false;
+            Frame(menu, input, GameKeys.Up);
+            Assert.Equal(1, menu.CurrentSelection);
+            menu.Enabled = true;
 
             other.Focus();
             Assert.False(menu.IsFocus);
@@ -217,6 +221,12 @@ namespace GUIEngine.Tests
             Frame(list, input, 0.016f, GameKeys.Option);
             Assert.Equal(new[] { "update 3 5 False", "update 3 4 False", "update 3 3 True", "update 2 2 True",
                 "select tag 2", "update 0 0 False", "back  -1", "back  -1" }, log);
+
+            // a held PageDown pages once, then waits for the browse delay
+            Frame(list, input, 0.016f);
+            Frame(list, input, 0.016f, GameKeys.PageDown);
+            Frame(list, input, 0.016f, GameKeys.PageDown);
+            Assert.Equal(3, list.SelectIndex);
         }
 
         [Fact]

@@ -93,11 +93,11 @@ namespace GUIEngine.Tests
                 Assert.Equal(58, GameContent.Glyphs(records)[1].Destination.X);
                 // an unknown picture draws nothing, not even its mark
                 Assert.Equal("AB", Text(game.Draw(NewLabel("A\\nosuch\\B"))));
-                // a shadowed, centred label draws its picture where the text pass does
+                // a shadowed, centred label draws its picture once, where the text pass does
                 Label shadowed = NewLabel("x\\star\\");
                 shadowed.Alignment = LabelBase.Align.MiddleCenter;
                 shadowed.DrawShadow = true;
-                Assert.Single(game.Draw(shadowed).Where(r => r.Texture.EndsWith("star")).Select(r => r.Destination).Distinct());
+                Assert.Single(game.Draw(shadowed), r => r.Texture.EndsWith("star"));
             }
         }
 

@@ -60,6 +60,7 @@ namespace GUIEngine.Tests
             fan.ValueAngle = 120;
             fan.DeltaAngle = 45;
             fan.Clockwise = true;
+            fan.Reversed = true;
             fan.ImageRegion = new Rectangle(1, 2, 3, 4);
             fan.ValueColor = Color.White;
             fan.ValueBlendMode = Display.BlendMode.Translucent;
@@ -71,8 +72,7 @@ namespace GUIEngine.Tests
             return root;
         }
 
-        // a copy (Clone) takes what CopyProperties copies: a label's shadow is not among it
-        internal static void AssertTree(Page root, bool withShadow = true)
+        internal static void AssertTree(Page root)
         {
             Assert.IsType<Panel>(root);
             Assert.Equal(("root", new Rectangle(10, 20, 300, 200), true, "prop", 7, 6),
@@ -81,21 +81,17 @@ namespace GUIEngine.Tests
             Assert.Equal(("a.dds", Display.BlendMode.Additive, Color.Red, false, 5),
                 (image.File, image.BlendMode, image.Color, image.Visible, image.Layer));
             Label label = Assert.IsType<Label>(root.FindChild("label", false));
-            Assert.Equal(("Tom & Jerry", 48, LabelBase.Align.MiddleCenter, Color.White, true),
-                (label.Text, label.FontSize, label.Alignment, label.BorderColor, label.Italic));
-            if (withShadow)
-            {
-                Assert.Equal((true, new Point(2, 3)), (label.DrawShadow, label.ShadowPosition));
-            }
+            Assert.Equal(("Tom & Jerry", 48, LabelBase.Align.MiddleCenter, Color.White, true, true, new Point(2, 3)),
+                (label.Text, label.FontSize, label.Alignment, label.BorderColor, label.Italic, label.DrawShadow, label.ShadowPosition));
             IntLabel number = Assert.IsType<IntLabel>(root.FindChild("number", false));
             Assert.Equal((125, true), (number.Value, number.TimeFormat));
             AdvancedImage anim = Assert.IsType<AdvancedImage>(root.FindChild("anim", false));
             Assert.Equal(("f.dds", new Rectangle(0, 0, 64, 64), 4, 0.1f, 90.0, AdvancedImage.ERenderMode.TwoColorBlend, Color.Gray),
                 (anim.File, anim.SrcRegion, anim.Frames, anim.FramePlayTime, Math.Round(anim.Rotation, 3), anim.RenderMode, anim.BlendColor));
             Fan fan = Assert.IsType<Fan>(root.FindChild("fan", false));
-            Assert.Equal((30.0, 120.0, 45.0, true, new Rectangle(1, 2, 3, 4), Color.White, Display.BlendMode.Translucent),
+            Assert.Equal((30.0, 120.0, 45.0, true, true, new Rectangle(1, 2, 3, 4), Color.White, Display.BlendMode.Translucent),
                 (Math.Round(fan.StartAngle, 3), Math.Round(fan.ValueAngle, 3), Math.Round(fan.DeltaAngle, 3), fan.Clockwise,
-                fan.ImageRegion, fan.ValueColor, fan.ValueBlendMode));
+                fan.Reversed, fan.ImageRegion, fan.ValueColor, fan.ValueBlendMode));
             ImagePanel panel = Assert.IsType<ImagePanel>(root.FindChild("panel", false));
             Bar bar = Assert.IsType<Bar>(Assert.Single(Enumerable.Range(0, panel.ChildCount).Select(panel.GetChild)));
             Assert.Equal(("p.dds", "bar", "bar.dds", Display.BlendMode.PreAlphaTranslucent, (Page)panel),
@@ -123,6 +119,12 @@ namespace GUIEngine.Tests
                 Assert.Equal(("fade", "panel", root.FindChild("panel", false)), (loaded.Name, loaded.RootItem, loaded.Root));
                 AnimationHelperBase action = Assert.Single(loaded.Actions);
                 Assert.Equal(("Alpha", "bar\t100\t1\t1\t0\t255"), (action.TypeString, action.GetParamString()));
+
+                // a chain whose root is no longer in the tree loads without Root and saves its root's name again
+                root.RemoveChild(root.FindChild("panel", false));
+                Page.SaveToFile(game.UiPath("y.ui"), root);
+                Page.SaveToFile(game.UiPath("z.ui"), Page.FromFile("y.ui"));
+                Assert.Equal("panel", Assert.Single(Page.FromFile("z.ui").Animations).RootItem);
             }
         }
 
@@ -206,6 +208,10 @@ namespace GUIEngine.Tests
                 Rectangle?[] expected = GameContent.Glyphs(game.Draw(built)).Select(r => r.Source).ToArray();
                 Assert.Equal(5, expected.Length);
                 Assert.Equal(expected, GameContent.Glyphs(game.Draw(root.FindChild("number", false))).Select(r => r.Source));
+
+                // a child that can't be read fails the load with its own error
+                File.WriteAllText(game.UiPath("bad.xml"), File.ReadAllText(game.UiPath("x.xml")).Replace("Layer=\"5\"", "Layer=\"five\""));
+                Assert.Throws<FormatException>(() => Page.FromXML(game.UiPath("bad.xml")));
             }
         }
 

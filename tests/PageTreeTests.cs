@@ -42,6 +42,11 @@ namespace GUIEngine.Tests
             Assert.Equal((new Point(150, 80), 50, 30), (bottom.WorldLocation, bottom.Left, bottom.Top));
             Assert.Equal((new Point(300, 60), 200, 10), (last.WorldLocation, last.Left, last.Top));
             Assert.Same(root, last.Parent);
+
+            Panel square = At(0, 0, 32);
+            square.UniformScale = true;
+            square.Width = 40;
+            Assert.Equal((40, 40), (square.Width, square.Height));
         }
 
         [Fact]
@@ -101,7 +106,7 @@ namespace GUIEngine.Tests
 
             Page clone = tree.Clone();
 
-            PageFileTests.AssertTree(clone, false);
+            PageFileTests.AssertTree(clone);
             Assert.NotSame(tree, clone);
             Assert.NotSame(tree.FindChild("bar", true), clone.FindChild("bar", true));
         }

@@ -140,14 +140,6 @@ namespace GUIEngine
                            Additive ? Display.BlendMode.Additive : Display.BlendMode.Translucent, Italic);
                     }
                 }
-
-                foreach (SubPageInfo si in subPages)
-                {
-                    si.thepage.LocalRegion = new Rectangle(WorldLocation.X + si.startx, WorldLocation.Y + si.starty * base.FontSize / 64, si.width * base.FontSize / 64, si.height * base.FontSize / 64);
-                    si.thepage.WorldLocation = new Point(WorldLocation.X + si.startx + _textleft, WorldLocation.Y + si.starty + _texttop);
-                    si.thepage.Alpha = Alpha;
-                    si.thepage.Draw(display, deltaTime);
-                }
             }
 
             foreach (DrawstringInfo di in substrings)
@@ -457,12 +449,12 @@ namespace GUIEngine
                 int standardheight;
                 display.GetStringStandardLength(GetFontIndex(), ds._text.GetEnumerator(), out standardlength, out standardheight);
                 Rectangle dsr = new Rectangle(ds.startx * 64 / FontSize, ds.starty * 64 / FontSize, standardlength, standardheight);
-                localRegion = new Rectangle(Math.Min(dsr.Left, localRegion.Left), Math.Min(dsr.Top, localRegion.Top), Math.Max(dsr.Right, localRegion.Right), Math.Max(dsr.Bottom, localRegion.Bottom));
+                localRegion = new Rectangle(Math.Min(dsr.Left, localRegion.Left), Math.Min(dsr.Top, localRegion.Top), Math.Max(dsr.Right, localRegion.Right) - Math.Min(dsr.Left, localRegion.Left), Math.Max(dsr.Bottom, localRegion.Bottom) - Math.Min(dsr.Top, localRegion.Top));
             }
             foreach (SubPageInfo si in subPages)
             {
                 Rectangle ds = new Rectangle(si.startx * 64 / FontSize, si.starty * 64 / FontSize, si.width, si.height);
-                localRegion = new Rectangle(Math.Min(ds.Left, localRegion.Left), Math.Min(ds.Top, localRegion.Top), Math.Max(ds.Right, localRegion.Right), Math.Max(ds.Bottom, localRegion.Bottom));
+                localRegion = new Rectangle(Math.Min(ds.Left, localRegion.Left), Math.Min(ds.Top, localRegion.Top), Math.Max(ds.Right, localRegion.Right) - Math.Min(ds.Left, localRegion.Left), Math.Max(ds.Bottom, localRegion.Bottom) - Math.Min(ds.Top, localRegion.Top));
             }
             _textWidth = localRegion.Width * FontSize / 64;
             _textHeight = localRegion.Height * FontSize / 64;

@@ -69,6 +69,8 @@ namespace GUIEngine
             {
                 foreach (XmlNode node in node1)
                 {
+                    if (!(node is XmlElement))
+                        continue;
                     LabelFormat format = new LabelFormat(node);
                     _formats.Add(format.name, format);
                 }

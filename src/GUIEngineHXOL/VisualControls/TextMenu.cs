@@ -164,7 +164,7 @@ namespace GUIEngine {
             if (_disableTime > 0) {
                 _disableTime -= deltaTime;
             }
-            if (IsFocus && _disableTime <= 0) {
+            if (IsFocus && Enabled && _disableTime <= 0) {
 
                 if (_targetAnimDatas != null) {
                     for (int i = 0; i < ItemCount; i++) {

@@ -156,7 +156,7 @@ namespace GUIEngine
             ImagePanel,
         };
 
-        public static readonly int Version = 22;
+        public static readonly int Version = 23;
 
         #region Display Size Properties
 
@@ -242,7 +242,7 @@ namespace GUIEngine
                 _localRegion.Width = value;
                 if (_uniformScale)
                 {
-                    _localRegion.Width = _localRegion.Height;
+                    _localRegion.Height = _localRegion.Width;
                 }
             }
         }
@@ -716,7 +716,7 @@ namespace GUIEngine
                 for (int i = 0; i < Animations.Count; ++i)
                 {
                     writer.Write(Animations[i].Name);
-                    writer.Write(Animations[i].Root.Name);
+                    writer.Write(Animations[i].Root != null ? Animations[i].Root.Name : Animations[i].RootItem);
                     writer.Write(Animations[i].Actions.Count);
 
                     for (int j = 0; j < Animations[i].Actions.Count; ++j)
@@ -1054,7 +1054,7 @@ namespace GUIEngine
                 }
                 catch (System.Exception )
                 {
-                    page = null;
+                    throw;
                 }
             }
             else
@@ -1114,15 +1114,20 @@ namespace GUIEngine
             xDocSetting.Indent = true;
             xDocSetting.IndentChars = "\t";
             XmlWriter writer = XmlWriter.Create(path, xDocSetting);
-
-            writer.WriteStartElement("HurricaneXGUI");
-            writer.WriteAttributeString("version", Version.ToString());
+            try
             {
-                page.WriteXML(writer);
+                writer.WriteStartElement("HurricaneXGUI");
+                writer.WriteAttributeString("version", Version.ToString());
+                {
+                    page.WriteXML(writer);
+                }
+                writer.WriteEndElement();
+                writer.Flush();
             }
-            writer.WriteEndElement();
-            writer.Flush();
-            writer.Close();
+            finally
+            {
+                writer.Close();
+            }
         }
 
         void WriteXML(XmlWriter writer)
@@ -1214,10 +1219,16 @@ namespace GUIEngine
         public static void SaveToFile(string path, Page content)
         {
             Stream s = File.Create(path);
-            BinaryWriter writer = new BinaryWriter(s);
-            writer.Write(Version);
-            content.Save(writer);
-            s.Close();
+            try
+            {
+                BinaryWriter writer = new BinaryWriter(s);
+                writer.Write(Version);
+                content.Save(writer);
+            }
+            finally
+            {
+                s.Close();
+            }
         }
 
         public static Random r = new Random(Environment.TickCount);

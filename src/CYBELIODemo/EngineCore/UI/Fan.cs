@@ -44,6 +44,7 @@ namespace GUIEngine
             DeltaAngle = other.DeltaAngle;
             Clockwise = other.Clockwise;
             ValueBlendMode = other.ValueBlendMode;
+            Reversed = other.Reversed;
         }
 
         public Display.BlendMode ValueBlendMode
@@ -335,6 +336,8 @@ namespace GUIEngine
 
             writer.Write((int)ValueBlendMode);
 
+            writer.Write(Reversed);
+
             base.Save(writer);
         }
 
@@ -345,6 +348,7 @@ namespace GUIEngine
             writer.WriteAttributeString("ValueAngle", this.ValueAngle.ToString());
             writer.WriteAttributeString("Clockwise", this.Clockwise.ToString());
             writer.WriteAttributeString("ValueBlendMode", ((int)ValueBlendMode).ToString());
+            writer.WriteAttributeString("Reversed", this.Reversed.ToString());
 
             WriteRect(writer, "ImageRegion", this.ImageRegion);
             WriteRect(writer, "MaskRegion", this.MaskRegion);
@@ -362,6 +366,8 @@ namespace GUIEngine
             this.ValueAngle = Convert.ToSingle(node.Attributes["ValueAngle"].Value);
             this.Clockwise = Convert.ToBoolean(node.Attributes["Clockwise"].Value);
             this.ValueBlendMode = (Display.BlendMode)Convert.ToInt32(node.Attributes["ValueBlendMode"].Value);
+            if (version >= 23)
+                this.Reversed = Convert.ToBoolean(node.Attributes["Reversed"].Value);
 
             this.ImageRegion = ReadRect(node, "ImageRegion");
             this.MaskRegion = ReadRect(node, "MaskRegion");
@@ -393,6 +399,9 @@ namespace GUIEngine
                 ValueBlendMode = (Display.BlendMode)reader.ReadInt32();
             else
                 ValueBlendMode = Display.BlendMode.None;
+
+            if (version >= 23)
+                Reversed = reader.ReadBoolean();
 
             base.Load(reader, version);
         }

@@ -129,6 +129,9 @@ namespace GUIEngine
             _highLightColor = pcp.HighlightColor;
             _italic = pcp.Italic;
             _shadowColor = pcp.ShadowColor;
+            _drawshadow = pcp._drawshadow;
+            _shadowposition = pcp._shadowposition;
+            _colorofshadow = pcp._colorofshadow;
             _textDirty = pcp._textDirty;
             _textHeight = pcp._textHeight;
             _textWidth = pcp._textWidth;

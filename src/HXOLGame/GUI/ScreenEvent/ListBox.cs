@@ -186,7 +186,7 @@ namespace GUIEngine
 
                         if (_scrollbuttom != null)
                         {
-                            if (_pointer == _count - _slotCount)
+                            if (_pointer >= _count - _slotCount)
                             {
                                 _scrollbuttom.Visible = false;
                             }
@@ -211,7 +211,8 @@ namespace GUIEngine
                 else
                 {
                     PageUpOrDown(deltaTime, gameInput);
-                    _browseTimer = _browseDelayTime;
+                    if (!gameInput.GetKeyPressed(GameKeys.PageUp) && !gameInput.GetKeyPressed(GameKeys.PageDown))
+                        _browseTimer = _browseDelayTime;
                 }
             }
             
@@ -286,7 +287,7 @@ namespace GUIEngine
 
                     if (_scrollbuttom != null)
                     {
-                        if (_pointer == _count - _slotCount)
+                        if (_pointer >= _count - _slotCount)
                         {
                             _scrollbuttom.Visible = false;
                         }
@@ -360,7 +361,7 @@ namespace GUIEngine
             {
                 _targetAnimDatas[_select] = 0.0f;
                 if (resetAnimNow)
-                    _currentAnimDatas[_select] = 1.0f;
+                    _currentAnimDatas[_select] = 0.0f;
             }
 
             if (index >= 0)
