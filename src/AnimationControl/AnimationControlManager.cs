@@ -65,15 +65,15 @@ namespace GUIEngine.AnimationControl {
             _tempremove.Add(ac);
         }
 
-        public void Add(AnimationChain action) {
+        public void Add(AnimationChain chain) {
             lock(_addedChainedAnimations) {
-                _addedChainedAnimations.Add(action);
+                _addedChainedAnimations.Add(chain);
             }
         }
 
-        public void Remove(AnimationChain action) {
+        public void Remove(AnimationChain chain) {
             lock(_removedChainedAnimations) {
-                _removedChainedAnimations.Add(action);
+                _removedChainedAnimations.Add(chain);
             }
         }
     }

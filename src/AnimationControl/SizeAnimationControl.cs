@@ -10,15 +10,15 @@ namespace GUIEngine.AnimationControl {
         private Point _startsize;
         private Point _endsize;
         private Point _centerposition;
-        private OnSizeArrived _osa;
+        private OnSizeArrived _onArrived;
         private float _currenttime;
         
-        public SizeAnimationControl(Page page, Point startsize, Point endsize, float totaltime, float cycletime,OnSizeArrived osa) : base(totaltime, cycletime) {
+        public SizeAnimationControl(Page page, Point startsize, Point endsize, float totaltime, float cycletime,OnSizeArrived onArrived) : base(totaltime, cycletime) {
             _page = page;
             _startsize = startsize;
             _endsize = endsize;
             _centerposition = new Point(page.Left + page.Width / 2, page.Top + page.Height / 2);
-            _osa = osa;
+            _onArrived = onArrived;
         }
 
         public override void Start() {
@@ -36,15 +36,15 @@ namespace GUIEngine.AnimationControl {
             if (_currenttime > TotalTime && TotalTime>0) {
                 _currenttime = TotalTime;
             }
-            int widthoffset = _startsize.X + Convert.ToInt32((_endsize.X - _startsize.X) * (1 + Math.Sin(_currenttime / CycleTime * Math.PI / 2 - Math.PI / 2)));
-            int heightoffset = _startsize.Y + Convert.ToInt32((_endsize.Y - _startsize.Y) * (1 + Math.Sin(_currenttime / CycleTime * Math.PI / 2 - Math.PI / 2)));
-            _page.Left -= (widthoffset - _page.Width) / 2;
-            _page.Top -= (heightoffset - _page.Height) / 2;
-            _page.Width = widthoffset;
-            _page.Height = heightoffset;
+            int newWidth = _startsize.X + Convert.ToInt32((_endsize.X - _startsize.X) * (1 + Math.Sin(_currenttime / CycleTime * Math.PI / 2 - Math.PI / 2)));
+            int newHeight = _startsize.Y + Convert.ToInt32((_endsize.Y - _startsize.Y) * (1 + Math.Sin(_currenttime / CycleTime * Math.PI / 2 - Math.PI / 2)));
+            _page.Left -= (newWidth - _page.Width) / 2;
+            _page.Top -= (newHeight - _page.Height) / 2;
+            _page.Width = newWidth;
+            _page.Height = newHeight;
             if(_currenttime==TotalTime && TotalTime>0){
-                if(_osa!=null){
-                    _osa();
+                if(_onArrived!=null){
+                    _onArrived();
                 }
                 Dispose();
             }

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 namespace GUIEngine.AnimationControl {
     public class StampAnimationControl : AnimationControl {
         public delegate void OnStamp();
-        private StampAnimationControl.OnStamp _stampon;
+        private StampAnimationControl.OnStamp _onStamp;
         private Label _page;
         private Rectangle _targetposition;
 
@@ -15,9 +15,9 @@ namespace GUIEngine.AnimationControl {
 
         private Point _targetPosition;
 
-        public StampAnimationControl(Label thelabel, Point targetposition, int targetfontsize, float totaltime, float cycletime,StampAnimationControl.OnStamp stampon) : base(totaltime, cycletime) {
+        public StampAnimationControl(Label thelabel, Point targetposition, int targetfontsize, float totaltime, float cycletime,StampAnimationControl.OnStamp onStamp) : base(totaltime, cycletime) {
             _page = thelabel;
-            _stampon = stampon;
+            _onStamp = onStamp;
             thelabel.Alpha = 0;
             _targetPosition = targetposition;
             _targetfontsize = targetfontsize;
@@ -34,8 +34,8 @@ namespace GUIEngine.AnimationControl {
             if(_passedtime>=TotalTime){
                 _passedtime = TotalTime;
                 Dispose();
-                if(_stampon!=null){
-                    _stampon();
+                if(_onStamp!=null){
+                    _onStamp();
                 }
             }
             UpdateAlpha();

@@ -10,26 +10,26 @@ namespace GUIEngine.AnimationControl {
         private Page _page1;
         private Page _page2;
         private Page _startPage;
-        private float _deltaTime;
+        private float _swapInterval;
         private float _totalTime;
 
         private float _timer;
         private float _timerTotal;
 
-        public static SwapAnimationControl CreateControl(Page p, String p1, String p2, float dt, float totalTime) {
-            Page page1 = p.FindChild(p1, true);
-            Page page2 = p.FindChild(p2, true);
+        public static SwapAnimationControl CreateControl(Page parent, String target1, String target2, float cycleTime, float totalTime) {
+            Page page1 = parent.FindChild(target1, true);
+            Page page2 = parent.FindChild(target2, true);
             if (page1 == null || page2 == null) {
                 return null;
             }
-            return new SwapAnimationControl(page1, page2, dt, totalTime);
+            return new SwapAnimationControl(page1, page2, cycleTime, totalTime);
         }
 
-        public SwapAnimationControl(Page p1, Page p2, float dt, float totalTime) : base(totalTime, dt) {
+        public SwapAnimationControl(Page p1, Page p2, float cycleTime, float totalTime) : base(totalTime, cycleTime) {
             _startPage = p1;
             _page1 = p1;
             _page2 = p2;
-            _deltaTime = dt;
+            _swapInterval = cycleTime;
             _totalTime = totalTime;
         }
 
@@ -53,12 +53,12 @@ namespace GUIEngine.AnimationControl {
                 Dispose();
                 return;
             }
-            if (_timer > _deltaTime) {
+            if (_timer > _swapInterval) {
                 _page1 = Interlocked.Exchange(ref _page2, _page1);
                 _page1.Visible = true;
                 _page2.Visible = false;
 
-                _timer -= _deltaTime;
+                _timer -= _swapInterval;
             }
         }
     }
