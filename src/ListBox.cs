@@ -24,10 +24,10 @@ namespace GUIEngine
 
         int _select = -1;                           // 用户选取的项
 
-        AdvancedImage _scrolltop;
-        AdvancedImage _scrollbuttom;
+        AdvancedImage _scrollTopArrow;
+        AdvancedImage _scrollBottomArrow;
 
-        private bool _modifyscorllheight = true;
+        private bool _modifyScrollHeight = true;
 
         public void Init(int slotCount, Page scrollMark, int scrollTop, int scrollHeight, Page selectMark, int selectTop, int selectPitch, bool modifyscrollheight)
         {
@@ -38,10 +38,10 @@ namespace GUIEngine
             _selectMark = selectMark;
             _selectTop = selectTop;
             _selectPitch = selectPitch;
-            _modifyscorllheight = modifyscrollheight;
+            _modifyScrollHeight = modifyscrollheight;
         }
 
-        public void Init(int slotCount, Page scrollMark, int scrollTop, int scrollHeight, Page selectMark, int selectTop, int selectPitch, AdvancedImage scrolltop, AdvancedImage scrollbuttom, bool modifyscrollheight)
+        public void Init(int slotCount, Page scrollMark, int scrollTop, int scrollHeight, Page selectMark, int selectTop, int selectPitch, AdvancedImage scrollTopArrow, AdvancedImage scrollBottomArrow, bool modifyscrollheight)
         {
             _slotCount = slotCount;
             _scrollMark = scrollMark;
@@ -50,35 +50,35 @@ namespace GUIEngine
             _selectMark = selectMark;
             _selectTop = selectTop;
             _selectPitch = selectPitch;
-            _scrolltop = scrolltop;
-            _scrollbuttom = scrollbuttom;
-            _modifyscorllheight = modifyscrollheight;
+            _scrollTopArrow = scrollTopArrow;
+            _scrollBottomArrow = scrollBottomArrow;
+            _modifyScrollHeight = modifyscrollheight;
 
-            if (_scrolltop != null)
+            if (_scrollTopArrow != null)
             {
-                _scrolltop.RenderMode = AdvancedImage.ERenderMode.Gray;
+                _scrollTopArrow.RenderMode = AdvancedImage.ERenderMode.Gray;
                
             }
 
-            if (_scrollbuttom != null)
+            if (_scrollBottomArrow != null)
             {
-                _scrollbuttom.RenderMode = AdvancedImage.ERenderMode.Gray;
+                _scrollBottomArrow.RenderMode = AdvancedImage.ERenderMode.Gray;
             }
 
-            if (_scrolltop != null)
+            if (_scrollTopArrow != null)
             {
                 if (_pointer == 0)
-                    _scrolltop.Visible = false;
+                    _scrollTopArrow.Visible = false;
                 else
-                    _scrolltop.Visible = true;
+                    _scrollTopArrow.Visible = true;
             }
 
-            if (_scrollbuttom != null)
+            if (_scrollBottomArrow != null)
             {
                 if (_pointer == _count - _slotCount)
-                    _scrollbuttom.Visible = false;
+                    _scrollBottomArrow.Visible = false;
                 else
-                    _scrollbuttom.Visible = true;
+                    _scrollBottomArrow.Visible = true;
             }
         }
 
@@ -166,37 +166,37 @@ namespace GUIEngine
                         if (_scrollMark != null)
                             _scrollMark.Top = _scrollTop + (_scrollHeight-_scrollMark.Height) * _select / (_count - 1);
 
-                        if (_scrolltop != null)
+                        if (_scrollTopArrow != null)
                         {
                             if (_pointer == 0)
                             {
-                                _scrolltop.Visible = false;
+                                _scrollTopArrow.Visible = false;
                             }
                             else
                             {
-                                _scrolltop.Visible = true;
+                                _scrollTopArrow.Visible = true;
                                 if (gameInput.GetKeyPressed(GameKeys.Up))
                                 {
                                     if (pagechanged)
-                                        new GUIEngine.AnimationControl.GrayAnimationControl(_scrolltop, 0.5f, 1);
+                                        new GUIEngine.AnimationControl.GrayAnimationControl(_scrollTopArrow, 0.5f, 1);
                                 }
                             }
 
                         }
 
-                        if (_scrollbuttom != null)
+                        if (_scrollBottomArrow != null)
                         {
                             if (_pointer >= _count - _slotCount)
                             {
-                                _scrollbuttom.Visible = false;
+                                _scrollBottomArrow.Visible = false;
                             }
                             else
                             {
-                                _scrollbuttom.Visible = true;
+                                _scrollBottomArrow.Visible = true;
                                 if (gameInput.GetKeyPressed(GameKeys.Down))
                                 {
                                     if (pagechanged)
-                                        new GUIEngine.AnimationControl.GrayAnimationControl(_scrollbuttom, 0.5f, 1);
+                                        new GUIEngine.AnimationControl.GrayAnimationControl(_scrollBottomArrow, 0.5f, 1);
                                 }
                             }
                         }
@@ -268,36 +268,36 @@ namespace GUIEngine
                         pagechanged = !(lastpointer == _pointer);
                     }
 
-                    if (_scrolltop != null)
+                    if (_scrollTopArrow != null)
                     {
                         if (_pointer == 0)
                         {
-                            _scrolltop.Visible = false;
+                            _scrollTopArrow.Visible = false;
                         }
                         else
                         {
-                            _scrolltop.Visible = true;
+                            _scrollTopArrow.Visible = true;
                             if (gameInput.GetKeyPressed(GameKeys.PageUp))
                             {
                                 if (pagechanged)
-                                    new GUIEngine.AnimationControl.GrayAnimationControl(_scrolltop, 0.5f, 1);
+                                    new GUIEngine.AnimationControl.GrayAnimationControl(_scrollTopArrow, 0.5f, 1);
                             }
                         }
                     }
 
-                    if (_scrollbuttom != null)
+                    if (_scrollBottomArrow != null)
                     {
                         if (_pointer >= _count - _slotCount)
                         {
-                            _scrollbuttom.Visible = false;
+                            _scrollBottomArrow.Visible = false;
                         }
                         else
                         {
-                            _scrollbuttom.Visible = true;
+                            _scrollBottomArrow.Visible = true;
                             if (gameInput.GetKeyPressed(GameKeys.PageDown))
                             {
                                 if (pagechanged)
-                                    new GUIEngine.AnimationControl.GrayAnimationControl(_scrollbuttom, 0.5f, 1);
+                                    new GUIEngine.AnimationControl.GrayAnimationControl(_scrollBottomArrow, 0.5f, 1);
                             }
                         }
                     }
@@ -392,13 +392,13 @@ namespace GUIEngine
             {
                 if (_count <= 0)
                 {
-                    if (_modifyscorllheight)
+                    if (_modifyScrollHeight)
                         _scrollMark.Height = _scrollHeight;
                     _scrollMark.Top = _scrollTop;
                 }
                 else
                 {
-                    if (_modifyscorllheight)
+                    if (_modifyScrollHeight)
                         _scrollMark.Height = _scrollHeight * System.Math.Min(_count, _slotCount) / _count;
                     _scrollMark.Top = _scrollTop + _scrollHeight * _select / _count;
                 }

@@ -145,7 +145,7 @@ namespace GUIEngine
                 foreach (XmlNode node in nodeList)
                 {
                     int id = 0;
-                    string name = string.Empty;
+                    string text = string.Empty;
                     foreach (XmlNode c in node.ChildNodes)
                     {
                         try
@@ -156,15 +156,15 @@ namespace GUIEngine
                             }
                             else if (c.Name == "Value")
                             {
-                                name = c.InnerText;
+                                text = c.InnerText;
                             }
                         }
-                        catch (Exception connotreadvalue)
+                        catch (Exception ex)
                         {
-                            Log.Instance.Warn("Load translation failed for item {0}", connotreadvalue.Message);
+                            Log.Instance.Warn("Load translation failed for item {0}", ex.Message);
                         }
                     }
-                    _language[id] = name;
+                    _language[id] = text;
                 }
                 return true;
             }

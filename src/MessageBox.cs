@@ -43,7 +43,7 @@ namespace GUIEngine
         private DisAppear _disappear;
 
         private LabelBase.FontColorSet _selectColor;
-        private LabelBase.FontColorSet _normaltColor;
+        private LabelBase.FontColorSet _normalColor;
 
         public MessageBox(Page root)
         {
@@ -61,7 +61,7 @@ namespace GUIEngine
             
             if (_no != null)
             {
-                _normaltColor = _no.ColorSet;
+                _normalColor = _no.ColorSet;
             }
 
             if (_yes != null)
@@ -131,7 +131,7 @@ namespace GUIEngine
                 _yesSlash.Visible = true;
                 _noSlash.Visible = false;
 
-                _no.ColorSet = _normaltColor;
+                _no.ColorSet = _normalColor;
                 _yes.ColorSet = _selectColor;
             }
             else
@@ -140,7 +140,7 @@ namespace GUIEngine
                 _yesSlash.Visible = false;
 
                 _no.ColorSet = _selectColor;
-                _yes.ColorSet = _normaltColor;
+                _yes.ColorSet = _normalColor;
             }
         }
 

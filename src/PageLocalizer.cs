@@ -22,7 +22,7 @@ namespace GUIEngine {
             SaveDupLang(_dupMapping, resultDup);
         }
 
-        private void SaveDupLang(Dictionary<int, string> _dupMapping, string resultDup) {
+        private void SaveDupLang(Dictionary<int, string> dupMapping, string resultDup) {
             FileInfo info = new FileInfo(resultDup);
             if (info.Exists) {
                 string newFilename = String.Format("{0}_{1}.backup", resultDup, Environment.TickCount);
@@ -35,10 +35,10 @@ namespace GUIEngine {
             XmlWriter myWriter = XmlWriter.Create(resultDup, settings);
             myWriter.WriteStartElement("HurricaneX");
             
-            foreach (int id in _dupMapping.Keys) {
+            foreach (int id in dupMapping.Keys) {
                 myWriter.WriteStartElement("Trans");
                 myWriter.WriteElementString("Id", id.ToString());
-                myWriter.WriteElementString("Value", _dupMapping[id]);
+                myWriter.WriteElementString("Value", dupMapping[id]);
                 myWriter.WriteEndElement();
             }
             
@@ -96,9 +96,9 @@ namespace GUIEngine {
             return true;
         }
 
-        private void GetPageStrings(Page page, string category, List<LocalizeItem> localizeItems, int recursive) {
-            recursive++;
-            if (recursive > 20) {
+        private void GetPageStrings(Page page, string fileName, List<LocalizeItem> localizeItems, int depth) {
+            depth++;
+            if (depth > 20) {
                 Trace.Fail("GetPageStrings::Stack Overflow!", "support at most 20 recursive");
                 return;
             }
@@ -107,15 +107,15 @@ namespace GUIEngine {
                 if (child is Label) {
                     Label label = child as Label;
                     if (label != null) {
-                        LocalizeItem item = CreateLocalizeItem(category, label.Name, label.Text, (child as Page).ID);
+                        LocalizeItem item = CreateLocalizeItem(fileName, label.Name, label.Text, child.ID);
                         localizeItems.Add(item);
                     }
                 }
                 if (!string.IsNullOrEmpty(child.UserProperty)) {
-                    localizeItems.Add(CreateLocalizeItem(category, child.Name, true, child.UserProperty, child.ID));
+                    localizeItems.Add(CreateLocalizeItem(fileName, child.Name, true, child.UserProperty, child.ID));
                 }
                 if (child.ChildCount > 0) {
-                    GetPageStrings(child, category, localizeItems, recursive);
+                    GetPageStrings(child, fileName, localizeItems, depth);
                 }
             }
         }
@@ -128,9 +128,9 @@ namespace GUIEngine {
             return key;
         }
 
-        private LocalizeItem CreateLocalizeItem(string category, string itemName, bool isUserProperty, string value, int id) {
+        private LocalizeItem CreateLocalizeItem(string fileName, string itemName, bool isUserProperty, string value, int id) {
             LocalizeItem item = new LocalizeItem();
-            item.File = category;
+            item.File = fileName;
             item.ItemName = itemName;
             item.UserProperty = isUserProperty;
             item.Text = value;
@@ -150,8 +150,8 @@ namespace GUIEngine {
 
             return item;
         }
-        private LocalizeItem CreateLocalizeItem(string category, string itemName, string defaultValue, int id) {
-            return CreateLocalizeItem(category, itemName, false, defaultValue, id);
+        private LocalizeItem CreateLocalizeItem(string fileName, string itemName, string defaultValue, int id) {
+            return CreateLocalizeItem(fileName, itemName, false, defaultValue, id);
         }
         Dictionary<int, string> _dupMapping = new Dictionary<int, string>();
     }

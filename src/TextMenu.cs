@@ -175,7 +175,7 @@ namespace GUIEngine {
                         }
                     }
                 }
-                int oldSelection = _currentSelection;
+                int newSelection = _currentSelection;
 
                 int amount = 0;
                 switch (_mode) {
@@ -197,16 +197,16 @@ namespace GUIEngine {
                 
                 int triedTime = 0;
                 do {
-                    oldSelection += amount;
-                    if (oldSelection < 0) {
-                        oldSelection = _roundMove ? oldSelection + _subItems.Count : 0;
-                    } else if (oldSelection >= _subItems.Count) {
-                        oldSelection = _roundMove ? oldSelection - _subItems.Count : _subItems.Count - 1;
+                    newSelection += amount;
+                    if (newSelection < 0) {
+                        newSelection = _roundMove ? newSelection + _subItems.Count : 0;
+                    } else if (newSelection >= _subItems.Count) {
+                        newSelection = _roundMove ? newSelection - _subItems.Count : _subItems.Count - 1;
                     }
                     triedTime++;
-                } while (!_subItems[oldSelection].enabled && triedTime < _subItems.Count);
+                } while (!_subItems[newSelection].enabled && triedTime < _subItems.Count);
                 
-                SetSelection(oldSelection, true, false);
+                SetSelection(newSelection, true, false);
 
                 if (gameInput.GetKeyPressed(GameKeys.EnterButton) || gameInput.GetKeyPressed(GameKeys.Enter)) {
                     if (_subItems[_currentSelection].onSelect != null) {
@@ -240,20 +240,20 @@ namespace GUIEngine {
             base.Update(deltaTime, gameInput);
         }
 
-        public void SetSelection(int select, bool playSound,bool resetColorImmeidate) {
-            if (resetColorImmeidate) {
+        public void SetSelection(int select, bool playSound,bool resetColorImmediately) {
+            if (resetColorImmediately) {
                 _subItems[select].item.ColorSet = SelectColor0;
             }
             if (_targetAnimDatas != null && select >= 0) {
                 _targetAnimDatas[select] = 1f;
-                if (resetColorImmeidate) {
+                if (resetColorImmediately) {
                     _currentAnimDatas[select] = 1f;
                 }
             }
             if (select != _currentSelection) {
                 if (_targetAnimDatas != null && _currentSelection >= 0) {
                     _targetAnimDatas[_currentSelection] = 0f;
-                    if (resetColorImmeidate) {
+                    if (resetColorImmediately) {
                         _currentAnimDatas[_currentSelection] = 0f;
                     }
                 }
@@ -264,7 +264,7 @@ namespace GUIEngine {
                 }
 
                 if (_currentSelection >= 0) {
-                    if (resetColorImmeidate) {
+                    if (resetColorImmediately) {
                         _subItems[_currentSelection].item.ColorSet = NormalColor;
                     }
                     if (_subItems[_currentSelection].onLeave != null) {
