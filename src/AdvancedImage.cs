@@ -208,7 +208,7 @@ namespace GUIEngine
 
         public override void Save(BinaryWriter writer)
         {
-            writer.Write((int)4);
+            writer.Write(4);
             InternalSave(writer);
         }
 
@@ -225,7 +225,7 @@ namespace GUIEngine
             writer.Write(BlendColor.G);
             writer.Write(BlendColor.B);
             writer.Write(BlendColor.A);
-            writer.Write((int)_frames);
+            writer.Write(_frames);
             writer.Write(_framePlayTime);
             base.Save(writer);
         }

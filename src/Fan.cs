@@ -172,8 +172,8 @@ namespace GUIEngine
             }
             //------------------------------------
             float radiusX = Width * 0.5f, radiusY = Height * 0.5f, largeRadius = Math.Max(radiusX, radiusY);
-            int paint = (int)(largeRadius * _valueAngle * 0.1f) + 3, count = (int)(largeRadius * _deltaAngle * 0.1f) + 3;
-            ShapeVert[] verts = display.PrepareVerts(paint + count);
+            int valueCount = (int)(largeRadius * _valueAngle * 0.1f) + 3, deltaCount = (int)(largeRadius * _deltaAngle * 0.1f) + 3;
+            ShapeVert[] verts = display.PrepareVerts(valueCount + deltaCount);
             Point pos = WorldLocation;
             if (_image == null)
             {
@@ -184,20 +184,20 @@ namespace GUIEngine
                 GetPoint(_startAngle, verts[0].Position.X, verts[0].Position.Y, radiusX, radiusY, out verts[1].Position.X, out verts[1].Position.Y);
                 verts[1].Color = ValueColor;
 
-                float angle = _startAngle, increment = _clockwise ? -_valueAngle / (paint - 2) : _valueAngle / (paint - 2);
+                float angle = _startAngle, increment = _clockwise ? -_valueAngle / (valueCount - 2) : _valueAngle / (valueCount - 2);
                 int start = 0;
                 if (_valueAngle > 0)
                 {
-                    for (int i = 2; i < paint; ++i)
+                    for (int i = 2; i < valueCount; ++i)
                     {
                         angle += increment;
                         GetPoint(angle, verts[0].Position.X, verts[0].Position.Y, radiusX, radiusY, out verts[i].Position.X, out verts[i].Position.Y);
                         verts[i].Color = ValueColor;
                     }
 
-                    display.DrawShapeFan(BlendMode, verts, 0, paint - 2);
+                    display.DrawShapeFan(BlendMode, verts, 0, valueCount - 2);
 
-                    start = paint;
+                    start = valueCount;
                 }
 
                 if (_deltaAngle > 0)
@@ -209,8 +209,8 @@ namespace GUIEngine
                     GetPoint(angle, verts[start].Position.X, verts[start].Position.Y, radiusX, radiusY, out verts[start + 1].Position.X, out verts[start + 1].Position.Y);
                     verts[start + 1].Color = DeltaColor;
 
-                    increment = _clockwise ? -_deltaAngle / (count - 2) : _deltaAngle / (count - 2);
-                    for (int i = 2; i < count; ++i)
+                    increment = _clockwise ? -_deltaAngle / (deltaCount - 2) : _deltaAngle / (deltaCount - 2);
+                    for (int i = 2; i < deltaCount; ++i)
                     {
                         angle += increment;
                         int j = start + i;
@@ -218,7 +218,7 @@ namespace GUIEngine
                         verts[j].Color = DeltaColor;
                     }
 
-                    display.DrawShapeFan(BlendMode, verts, start, count - 2);
+                    display.DrawShapeFan(BlendMode, verts, start, deltaCount - 2);
                 }
             }
             else
@@ -244,20 +244,20 @@ namespace GUIEngine
                 GetPoint(_startAngle, verts[0].Position.X, verts[0].Position.Y, radiusX, radiusY, ref uvRegion, out verts[1].Position.X, out verts[1].Position.Y, out verts[1].TexCoord.X, out verts[1].TexCoord.Y);
                 verts[1].Color = ValueColor;
 
-                float angle = _startAngle, increment = _clockwise ? -_valueAngle / (paint - 2) : _valueAngle / (paint - 2);
+                float angle = _startAngle, increment = _clockwise ? -_valueAngle / (valueCount - 2) : _valueAngle / (valueCount - 2);
                 int start = 0;
                 if (_valueAngle > 0)
                 {
-                    for (int i = 2; i < paint; ++i)
+                    for (int i = 2; i < valueCount; ++i)
                     {
                         angle += increment;
                         GetPoint(angle, verts[0].Position.X, verts[0].Position.Y, radiusX, radiusY, ref uvRegion, out verts[i].Position.X, out verts[i].Position.Y, out verts[i].TexCoord.X, out verts[i].TexCoord.Y);
                         verts[i].Color = ValueColor;
                     }
 
-                    display.DrawShapeFan(ValueBlendMode, verts, 0, paint - 2, _image);
+                    display.DrawShapeFan(ValueBlendMode, verts, 0, valueCount - 2, _image);
 
-                    start = paint;
+                    start = valueCount;
                 }
 
                 if (_deltaAngle > 0)
@@ -271,8 +271,8 @@ namespace GUIEngine
                     GetPoint(angle, verts[start].Position.X, verts[start].Position.Y, radiusX, radiusY, ref uvRegion, out verts[start + 1].Position.X, out verts[start + 1].Position.Y, out verts[start + 1].TexCoord.X, out verts[start + 1].TexCoord.Y);
                     verts[start + 1].Color = DeltaColor;
 
-                    increment = _clockwise ? -_deltaAngle / (count - 2) : _deltaAngle / (count - 2);
-                    for (int i = 2; i < count; ++i)
+                    increment = _clockwise ? -_deltaAngle / (deltaCount - 2) : _deltaAngle / (deltaCount - 2);
+                    for (int i = 2; i < deltaCount; ++i)
                     {
                         angle += increment;
                         int j = start + i;
@@ -280,7 +280,7 @@ namespace GUIEngine
                         verts[j].Color = DeltaColor;
                     }
 
-                    display.DrawShapeFan(ValueBlendMode, verts, start, count - 2, _image);
+                    display.DrawShapeFan(ValueBlendMode, verts, start, deltaCount - 2, _image);
                 }
             }
 
@@ -306,7 +306,7 @@ namespace GUIEngine
         #region 序列化相关
         public override void Save(System.IO.BinaryWriter writer)
         {
-            writer.Write((int)6);
+            writer.Write(6);
 
             writer.Write(ImageRegion.X);
             writer.Write(ImageRegion.Y);

@@ -41,7 +41,7 @@ namespace GUIEngine
             {
                 if (BlendMode == Display.BlendMode.PreAlphaTranslucent)
                 {
-                    Microsoft.Xna.Framework.Vector4 color = Color.ToVector4();
+                    Vector4 color = Color.ToVector4();
                     return new Color(new Vector4(color.X * color.W, color.Y * color.W, color.Z * color.W, color.W));
                 }
                 else

@@ -110,7 +110,7 @@ namespace GUIEngine
 
             if (Value != int.MinValue)
             {
-                display.DrawInt(GetFontIndex(), Value, Color, BorderColor,
+                display.DrawInt(GetFontName(), Value, Color, BorderColor,
                     HighlightColor, ShadowColor, new Point(WorldLocation.X + _textleft, WorldLocation.Y + _texttop),
                     FontSize, Additive ? Display.BlendMode.Additive : Display.BlendMode.Translucent, Italic, _timeFormat, _hh, _mm, _ss);
             }
@@ -132,19 +132,19 @@ namespace GUIEngine
                 string ss = _ss < 10 ? "0" + System.Convert.ToString(_ss) : System.Convert.ToString(_ss);
                 if (_hh == 0)
                 {
-                    string hh_mmmss = mm + ":" + ss;
+                    string timeText = mm + ":" + ss;
 
-                    display.GetStringStandardLength(GetFontIndex(), hh_mmmss.GetEnumerator(), out _textWidth, out _textHeight);
+                    display.GetStringStandardLength(GetFontName(), timeText.GetEnumerator(), out _textWidth, out _textHeight);
                 }
                 else
                 {
-                    string hh_mmmss = hh + ":" + mm + ":" + ss;
-                    display.GetStringStandardLength(GetFontIndex(), hh_mmmss.GetEnumerator(), out _textWidth, out _textHeight);
+                    string timeText = hh + ":" + mm + ":" + ss;
+                    display.GetStringStandardLength(GetFontName(), timeText.GetEnumerator(), out _textWidth, out _textHeight);
                 }
             }
             else
             {
-                display.GetIntStandardLength(GetFontIndex(), _value, out _textWidth, out _textHeight);
+                display.GetIntStandardLength(GetFontName(), _value, out _textWidth, out _textHeight);
             }
             _textWidth = _textWidth * FontSize / 64;
             _textHeight = _textHeight * FontSize / 64;

@@ -105,7 +105,7 @@ namespace GUIEngine
             UpdateTextRegion(display);
             if (!ComplexString)
             {
-                display.DrawString(GetFontIndex(), _text, Color, BorderColor,
+                display.DrawString(GetFontName(), _text, Color, BorderColor,
                     HighlightColor, ShadowColor, new Point(WorldLocation.X, WorldLocation.Y),
                     base.FontSize, Additive ? Display.BlendMode.Additive : Display.BlendMode.Translucent, Italic);
             }
@@ -118,12 +118,12 @@ namespace GUIEngine
                     Color shadowcolor = ColorOfShadow;
                     if (di.useStyle)
                     {
-                        di._color.A = (Color).A;
+                        di._color.A = Color.A;
                         shadowcolor.A = Alpha;
                         Point pt = Point.Zero;
                         pt.X = WorldLocation.X + di.startx + _textleft + (ShadowPosition.X);
                         pt.Y = WorldLocation.Y + di.starty + _texttop + (ShadowPosition.Y);
-                        display.DrawString(GetFontIndex(), di._text, shadowcolor, Color.TransparentBlack,
+                        display.DrawString(GetFontName(), di._text, shadowcolor, Color.TransparentBlack,
                            Color.TransparentBlack, Color.TransparentBlack,
                             pt, di.size,
                             Additive ? Display.BlendMode.Additive : Display.BlendMode.Translucent, Italic);
@@ -134,7 +134,7 @@ namespace GUIEngine
                         Point pt = Point.Zero;
                         pt.X = WorldLocation.X + di.startx + _textleft + (ShadowPosition.X);
                         pt.Y = WorldLocation.Y + di.starty + _texttop + (ShadowPosition.Y);
-                        display.DrawString(GetFontIndex(), di._text, shadowcolor,
+                        display.DrawString(GetFontName(), di._text, shadowcolor,
                          Color.TransparentBlack, Color.TransparentBlack, Color.TransparentBlack,
                            pt, base.FontSize,
                            Additive ? Display.BlendMode.Additive : Display.BlendMode.Translucent, Italic);
@@ -146,15 +146,15 @@ namespace GUIEngine
             {
                 if (di.useStyle)
                 {
-                    di._color.A = (Color).A;
-                    display.DrawString(GetFontIndex(), di._text, di._color, di._bodercolor,
+                    di._color.A = Color.A;
+                    display.DrawString(GetFontName(), di._text, di._color, di._bodercolor,
                         di._highlightcolor, ShadowColor, new Point(WorldLocation.X + di.startx + _textleft, WorldLocation.Y + di.starty + _texttop),
                         di.size,
                         Additive ? Display.BlendMode.Additive : Display.BlendMode.Translucent, Italic);
                 }
                 else
                 {
-                    display.DrawString(GetFontIndex(), di._text, Color, BorderColor,
+                    display.DrawString(GetFontName(), di._text, Color, BorderColor,
                         HighlightColor, ShadowColor, new Point(WorldLocation.X + di.startx + _textleft, WorldLocation.Y + di.starty + _texttop), base.FontSize
                         , Additive ? Display.BlendMode.Additive : Display.BlendMode.Translucent, Italic);
                 }
@@ -181,7 +181,7 @@ namespace GUIEngine
             subPages.Clear();
             if (true != ComplexString)
                 return;
-            int startx = 0;
+            int textStart = 0;
             int lastx = 0;
             int lastsize = FontSize;
             int starty = 0;
@@ -194,12 +194,12 @@ namespace GUIEngine
                 if (str == "\n")
                 {
                     DrawstringInfo di = new DrawstringInfo();
-                    di._text = _text.Substring(startx, i - startx);
+                    di._text = _text.Substring(textStart, i - textStart);
                     di.startx = lastx;
                     di.starty = starty;
                     substrings.Add(di);
                     lastx = 0;
-                    startx = i + 1;
+                    textStart = i + 1;
                     foreach (DrawstringInfo dstr in substrings)
                     {
                         if (dstr.starty == starty)
@@ -231,7 +231,7 @@ namespace GUIEngine
                 if (str == "[")
                 {
                     DrawstringInfo di = new DrawstringInfo();
-                    di._text = _text.Substring(startx, i - startx);
+                    di._text = _text.Substring(textStart, i - textStart);
                     di.startx = lastx;
                     di.starty = starty;
                     di.size = FontSize;
@@ -241,9 +241,9 @@ namespace GUIEngine
                     substrings.Add(di);
                     int standardlength = 0;
                     int standardheight = 0;
-                    display.GetStringStandardLength(GetFontIndex(), di._text.GetEnumerator(), out standardlength, out standardheight);
+                    display.GetStringStandardLength(GetFontName(), di._text.GetEnumerator(), out standardlength, out standardheight);
                     lastx += standardlength * FontSize / 64;
-                    startx = i;
+                    textStart = i;
 
                     for (int k = i + 1; k < _text.Length; k++)
                     {
@@ -287,12 +287,12 @@ namespace GUIEngine
                             substrings.Add(di1);
                             int standardlength1 = 0;
                             int standardheight1 = 0;
-                            display.GetStringStandardLength(GetFontIndex(), di1._text.GetEnumerator(), out standardlength1, out standardheight1);
+                            display.GetStringStandardLength(GetFontName(), di1._text.GetEnumerator(), out standardlength1, out standardheight1);
                             lastx += standardlength1 * di1.size / 64;
                             lastsize = Math.Max(lastsize, (standardheight1) * di1.size / 64);
                             i = k;
-                            startx = i;
-                            startx++;
+                            textStart = i;
+                            textStart++;
                             break;
                         }
                     }
@@ -303,7 +303,7 @@ namespace GUIEngine
                 if (str == "\\")
                 {
                     DrawstringInfo di = new DrawstringInfo();
-                    di._text = _text.Substring(startx, i - startx);
+                    di._text = _text.Substring(textStart, i - textStart);
                     di.startx = lastx;
                     di.starty = starty;
                     di.size = FontSize;
@@ -313,9 +313,9 @@ namespace GUIEngine
                     substrings.Add(di);
                     int standardlength = 0;
                     int standardheight = 0;
-                    display.GetStringStandardLength(GetFontIndex(), di._text.GetEnumerator(), out standardlength, out standardheight);
+                    display.GetStringStandardLength(GetFontName(), di._text.GetEnumerator(), out standardlength, out standardheight);
                     lastx += standardlength * FontSize / 64;
-                    startx = i;
+                    textStart = i;
 
                     for (int k = i + 1; k < _text.Length; k++)
                     {
@@ -342,7 +342,7 @@ namespace GUIEngine
                             if (imginfo == null)
                             {
                                 i = k;
-                                startx = i + 1;
+                                textStart = i + 1;
                                 break;
                             }
 
@@ -372,7 +372,7 @@ namespace GUIEngine
                                 aimg.Frames = imginfo.num;
                                 aimg.FramePlayTime = imginfo.frameTime / 1000f;
                                 aimg.Color = Color.White;
-                                aimg.SrcRegion = new Rectangle((int)imginfo.startX, (int)imginfo.startY, Convert.ToInt32(imginfo.width), Convert.ToInt32(imginfo.height));
+                                aimg.SrcRegion = new Rectangle(imginfo.startX, imginfo.startY, imginfo.width, imginfo.height);
                                 aimg.BlendMode = Display.BlendMode.Translucent;
 
                                 SubPageInfo spi = new SubPageInfo();
@@ -386,7 +386,7 @@ namespace GUIEngine
                             }
                             lastx += Convert.ToInt32(imginfo.width * scale * FontSize / 64f);
                             i = k;
-                            startx = i + 1;
+                            textStart = i + 1;
                             break;
                         }
                     }
@@ -395,7 +395,7 @@ namespace GUIEngine
             //原始内容，普通字符串
             {
                 DrawstringInfo di = new DrawstringInfo();
-                di._text = _text.Substring(startx);
+                di._text = _text.Substring(textStart);
                 di.startx = lastx;
                 di.starty = starty;
                 di.size = FontSize;
@@ -442,12 +442,11 @@ namespace GUIEngine
             UpdateWildCard(display);
 
             Rectangle localRegion = new Rectangle();
-            localRegion = new Rectangle();
             foreach (DrawstringInfo ds in substrings)
             {
                 int standardlength;
                 int standardheight;
-                display.GetStringStandardLength(GetFontIndex(), ds._text.GetEnumerator(), out standardlength, out standardheight);
+                display.GetStringStandardLength(GetFontName(), ds._text.GetEnumerator(), out standardlength, out standardheight);
                 Rectangle dsr = new Rectangle(ds.startx * 64 / FontSize, ds.starty * 64 / FontSize, standardlength, standardheight);
                 localRegion = new Rectangle(Math.Min(dsr.Left, localRegion.Left), Math.Min(dsr.Top, localRegion.Top), Math.Max(dsr.Right, localRegion.Right) - Math.Min(dsr.Left, localRegion.Left), Math.Max(dsr.Bottom, localRegion.Bottom) - Math.Min(dsr.Top, localRegion.Top));
             }

@@ -121,22 +121,22 @@ namespace GUIEngine
 
         public override void CopyProperties(Page page)
         {
-            base.CopyProperties(page); LabelBase pcp = page as LabelBase; if (pcp == null) return;
-            _fontSize = pcp.FontSize;
-            _additive = pcp.Additive;
-            _alignment = pcp.Alignment;
-            _borderColor = pcp.BorderColor;
-            _highLightColor = pcp.HighlightColor;
-            _italic = pcp.Italic;
-            _shadowColor = pcp.ShadowColor;
-            _drawshadow = pcp._drawshadow;
-            _shadowposition = pcp._shadowposition;
-            _colorofshadow = pcp._colorofshadow;
-            _textDirty = pcp._textDirty;
-            _textHeight = pcp._textHeight;
-            _textWidth = pcp._textWidth;
-            _fontIndex = pcp._fontIndex;
-            _fontname = pcp._fontname;
+            base.CopyProperties(page); LabelBase other = page as LabelBase; if (other == null) return;
+            _fontSize = other.FontSize;
+            _additive = other.Additive;
+            _alignment = other.Alignment;
+            _borderColor = other.BorderColor;
+            _highLightColor = other.HighlightColor;
+            _italic = other.Italic;
+            _shadowColor = other.ShadowColor;
+            _drawshadow = other._drawshadow;
+            _shadowposition = other._shadowposition;
+            _colorofshadow = other._colorofshadow;
+            _textDirty = other._textDirty;
+            _textHeight = other._textHeight;
+            _textWidth = other._textWidth;
+            _fontIndex = other._fontIndex;
+            _fontname = other._fontname;
             _textDirty = true;
         }
 
@@ -186,7 +186,7 @@ namespace GUIEngine
             }
         }
 
-        protected string GetFontIndex()
+        protected string GetFontName()
         {
               return _fontname;
         }

@@ -65,9 +65,9 @@ namespace GUIEngine
                 doc.Load(s);
             }
             XmlNodeList list = doc.GetElementsByTagName("Formats");
-            foreach (XmlNode node1 in list)
+            foreach (XmlNode formatsNode in list)
             {
-                foreach (XmlNode node in node1)
+                foreach (XmlNode node in formatsNode)
                 {
                     if (!(node is XmlElement))
                         continue;
