@@ -36,7 +36,7 @@ namespace GUIEngine
              int hash = 5381;
              while (ce.MoveNext())
              {
-                 hash = ((hash << 5) + hash) + (int)(ce.Current);
+                 hash = ((hash << 5) + hash) + ce.Current;
              }
              return hash;
          }
@@ -352,7 +352,7 @@ namespace GUIEngine
             int y2 = (int)(rect.Bottom * _zoom) - _startY - _vp.Y;
 
             Rectangle outline = new Rectangle(x1, y1, Math.Max(1, x2 - x1), Math.Max(1, y2 - y1));
-            _spriteBatch.Draw(_whiteTex, outline, new Color((byte)255, (byte)80, (byte)40, (byte)64));
+            _spriteBatch.Draw(_whiteTex, outline, new Color(255, 80, 40, 64));
             _spriteBatch.End();
 
             SpriteBegin(_lastMode, _lastEffect, _lastEffectIndex, _lastSprite);
@@ -429,20 +429,20 @@ namespace GUIEngine
         {
             SetBlendMode(mode, g_FontEffect, gray ? 4 : 1, false);
 
-            Texture2D _imageTex = imageTex == null ? _whiteTex : imageTex;
-            PrepareShapeImage(_imageTex);
+            Texture2D texture = imageTex == null ? _whiteTex : imageTex;
+            PrepareShapeImage(texture);
 
             Rectangle actualSrcRect = new Rectangle(
                 srcRect.X,
                 srcRect.Y,
-                srcRect.Width <= 0 ? _imageTex.Width : srcRect.Width,
-                srcRect.Height <= 0 ? _imageTex.Height : srcRect.Height);
+                srcRect.Width <= 0 ? texture.Width : srcRect.Width,
+                srcRect.Height <= 0 ? texture.Height : srcRect.Height);
 
             Vector4 uvs = new Vector4(
-                (float)(actualSrcRect.X) / (float)_imageTex.Width,
-                (float)(actualSrcRect.Y) / (float)_imageTex.Height,
-                (float)(actualSrcRect.Right) / (float)_imageTex.Width,
-                (float)(actualSrcRect.Bottom) / (float)_imageTex.Height);
+                (float)(actualSrcRect.X) / (float)texture.Width,
+                (float)(actualSrcRect.Y) / (float)texture.Height,
+                (float)(actualSrcRect.Right) / (float)texture.Width,
+                (float)(actualSrcRect.Bottom) / (float)texture.Height);
 
             {
                 float tmp;
@@ -796,7 +796,7 @@ namespace GUIEngine
             _spriteBatch.Draw(tex, centerdDstRect, effectSrcRect, color, rot,
                             new Vector2(effectSrcRect.Width / 2, effectSrcRect.Height / 2), spriteEffect, 0);
         }
-        public void DrawString(string fontname, string ce, Color textColor, Color borderColor, 
+        public void DrawString(string fontname, string text, Color textColor, Color borderColor, 
             Color hightLightColor, Color shadowColor, Point position, int size, BlendMode mode, bool italic)
         {
             int effectIndex = italic ? 3 : 0;
@@ -828,17 +828,16 @@ namespace GUIEngine
             float fontSize = size * _zoom;
             int nFontSize = (int)(fontSize);
 
-            float x_start = position.X * _zoom - _startX - _vp.X;
-            float x = x_start;
+            float x = position.X * _zoom - _startX - _vp.X;
             float y = position.Y * _zoom - _startY - _vp.Y;
             Rectangle destRect = new Rectangle((int)(x), (int)(y), nFontSize, nFontSize);
             FontEx font = _fontmanager.GetFont(fontname);
 
             if (italic)
             {
-                for (int i = 0; i < ce.Length; i++)
+                for (int i = 0; i < text.Length; i++)
                 {
-                    int c = (int)(ce[i]);
+                    int c = text[i];
                     FontEx.CharInfo cInfo = font.GetCharinfo(c);
                     if (cInfo == null)
                     {
@@ -848,9 +847,9 @@ namespace GUIEngine
                     if (c >= 32) //32 is space...
                     {
                         // font size pixel 64x64.
-                        srcRect.X = Convert.ToInt32(cInfo.startX);
-                        srcRect.Width = Convert.ToInt32(cInfo.width);
-                        srcRect.Y = Convert.ToInt32(cInfo.startY);
+                        srcRect.X = cInfo.startX;
+                        srcRect.Width = cInfo.width;
+                        srcRect.Y = cInfo.startY;
                         destRect.X = (int)(x);
                         float sizeWide = (fontSize * srcRect.Width / 64);
                         destRect.Width = (int)(sizeWide);
@@ -865,9 +864,9 @@ namespace GUIEngine
             }
             else
             {
-                for (int i = 0; i < ce.Length; i++)
+                for (int i = 0; i < text.Length; i++)
                 {
-                    int c = (int)(ce[i]);
+                    int c = text[i];
                     FontEx.CharInfo cInfo = font.GetCharinfo(c);
                     if (cInfo == null)
                     {
@@ -878,9 +877,9 @@ namespace GUIEngine
                     if (c >= 32) //32 is space...
                     {
                         // font size pixel 64x64.
-                        srcRect.X = Convert.ToInt32(cInfo.startX);
+                        srcRect.X = cInfo.startX;
                         srcRect.Width = cInfo.width;
-                        srcRect.Y = Convert.ToInt32(cInfo.startY);
+                        srcRect.Y = cInfo.startY;
                         srcRect.Height = cInfo.height;
                         destRect.X = (int)(x);
                         float sizeWide = (fontSize * srcRect.Width / 64);
@@ -951,8 +950,8 @@ namespace GUIEngine
             Vector4 uvs = new Vector4(
                 (float)(srcRect.X) / (float)imageWidth,
                 (float)(srcRect.Y) / (float)imageHeight,
-                (float)(srcRect.Width <= 0 ? 1.0f : (float)(srcRect.Right) / (float)imageWidth),
-                (float)(srcRect.Height <= 0 ? 1.0f : (float)(srcRect.Bottom) / (float)imageHeight));
+                srcRect.Width <= 0 ? 1.0f : (float)(srcRect.Right) / (float)imageWidth,
+                srcRect.Height <= 0 ? 1.0f : (float)(srcRect.Bottom) / (float)imageHeight);
 
             _italicVerts[_italicVertCount + 0].Color = _italicVerts[_italicVertCount + 1].Color =
                 _italicVerts[_italicVertCount + 2].Color = _italicVerts[_italicVertCount + 3].Color = textColor;
@@ -1004,7 +1003,7 @@ namespace GUIEngine
             FontEx font = _fontmanager.GetFont(fontname);
             while (ce.MoveNext())
             {
-                int c = Convert.ToInt32(ce.Current);
+                int c = ce.Current;
                 FontEx.CharInfo cInfo = font.GetCharinfo(c);
                 if (cInfo == null)
                 {

@@ -43,7 +43,7 @@ namespace GUIEngine
 
         public void InitMessages(short maxline)
         {
-            _maxlines = maxline > 1 ? maxline : maxline;
+            _maxlines = maxline;
 
             if (_messages == null)
             {

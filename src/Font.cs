@@ -195,7 +195,7 @@ namespace GUIEngine
             {
                 CharInfo cinfo = new CharInfo();
                 cinfo.charcode = info.ReadInt32();
-                cinfo.ptextureid = Convert.ToInt32(info.ReadByte());
+                cinfo.ptextureid = info.ReadByte();
                 cinfo.ptexture = _textures[cinfo.ptextureid] as Texture2D;
                 cinfo.startX = info.ReadUInt16();
                 cinfo.startY = info.ReadUInt16();
