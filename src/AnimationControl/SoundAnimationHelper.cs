@@ -52,7 +52,7 @@ namespace GUIEngine.AnimationControl {
     }
 
     public class SoundAnimationControl : AnimationControl {
-        public static Engine.Func2<string, bool, bool> PlaySoundCallback;
+        public static Func<string, bool, bool> PlaySoundCallback;
         Page _page;
         bool _isVoice;
         string _soundName;

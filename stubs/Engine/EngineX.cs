@@ -1,8 +1,6 @@
-// Replacement for the game engine's EngineX and Func2: the controller in use, and a delegate type.
+// Replacement for the game engine's EngineX: the controller in use.
 namespace Engine
 {
-    public delegate TResult Func2<T1, T2, TResult>(T1 arg1, T2 arg2);
-
     public static class EngineX
     {
         /// <summary>The name of the controller in use; none until the game sets it.</summary>
