@@ -208,7 +208,7 @@ namespace GUIEngine
 
         public override void Save(BinaryWriter writer)
         {
-            writer.Write(4);
+            writer.Write((int)Type.AdvancedImage);
             InternalSave(writer);
         }
 

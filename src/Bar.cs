@@ -28,7 +28,7 @@ namespace GUIEngine
 
         public override void Save(BinaryWriter writer)
         {
-            writer.Write((int)5);
+            writer.Write((int)Type.Bar);
             base.Save(writer);
         }
     }

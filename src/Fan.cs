@@ -306,7 +306,7 @@ namespace GUIEngine
         #region 序列化相关
         public override void Save(System.IO.BinaryWriter writer)
         {
-            writer.Write(6);
+            writer.Write((int)Type.Fan);
 
             writer.Write(ImageRegion.X);
             writer.Write(ImageRegion.Y);

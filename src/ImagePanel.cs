@@ -28,7 +28,7 @@ namespace GUIEngine
 
         public override void Save(BinaryWriter writer)
         {
-            writer.Write((int)7);
+            writer.Write((int)Type.ImagePanel);
             base.Save(writer);
         }
     }

@@ -169,7 +169,7 @@ namespace GUIEngine
 
         public override void Save(BinaryWriter writer)
         {
-            writer.Write(3); // Version 
+            writer.Write((int)Type.IntLabel);
             writer.Write(_value);
             writer.Write(_timeFormat);
             base.Save(writer);

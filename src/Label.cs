@@ -465,7 +465,7 @@ namespace GUIEngine
 
         public override void Save(System.IO.BinaryWriter writer)
         {
-            writer.Write(2); // Version
+            writer.Write((int)Type.Label);
             writer.Write(_text);
             base.Save(writer);
         }

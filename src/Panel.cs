@@ -21,7 +21,7 @@ namespace GUIEngine
 
         public override void Save(BinaryWriter writer)
         {
-            writer.Write((int)0);
+            writer.Write((int)Type.Panel);
             base.Save(writer);
         }
     }

@@ -31,7 +31,7 @@ namespace GUIEngine
 
         public override void Save(BinaryWriter writer)
         {
-            writer.Write((int)1);
+            writer.Write((int)Type.StaticImage);
             base.Save(writer);
         }
     }
