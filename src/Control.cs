@@ -14,7 +14,7 @@ namespace GUIEngine
 
 		#endregion
 
-		private Control.OnPlaySound _playSound;
+		private OnPlaySound _playSound;
 
 		private string _selectSound = "";
 

@@ -802,9 +802,9 @@ namespace GUIEngine
 
             if (Animations != null)
             {
-                foreach (var i in Animations)
+                foreach (var animation in Animations)
                 {
-                    i.Root = FindChild(i.RootItem, true);
+                    animation.Root = FindChild(animation.RootItem, true);
                 }
             }
         }
@@ -830,10 +830,9 @@ namespace GUIEngine
 
         private int GetNextUniqueID(int id)
         {
-            int nextValid = id;
             lock (this)
             {
-                return nextValid;
+                return id;
             }
         }
 
@@ -894,17 +893,17 @@ namespace GUIEngine
 
         protected Rectangle ReadRect(XmlNode node, string name)
         {
-            XmlNode node2 = node.SelectSingleNode(name);
-            if (node2 == null)
+            XmlNode child = node.SelectSingleNode(name);
+            if (child == null)
             {
                 return Rectangle.Empty;
             }
             else
             {
-                int x = Convert.ToInt32(node2.Attributes["X"].Value);
-                int y = Convert.ToInt32(node2.Attributes["Y"].Value);
-                int w = Convert.ToInt32(node2.Attributes["Width"].Value);
-                int h = Convert.ToInt32(node2.Attributes["Height"].Value);
+                int x = Convert.ToInt32(child.Attributes["X"].Value);
+                int y = Convert.ToInt32(child.Attributes["Y"].Value);
+                int w = Convert.ToInt32(child.Attributes["Width"].Value);
+                int h = Convert.ToInt32(child.Attributes["Height"].Value);
                 return new Rectangle(x, y, w, h);
             }
         }
@@ -921,15 +920,15 @@ namespace GUIEngine
 
         protected Point ReadPoint(XmlNode node, string name)
         {
-            XmlNode node2 = node.SelectSingleNode(name);
-            if (node2 == null)
+            XmlNode child = node.SelectSingleNode(name);
+            if (child == null)
             {
                 return Point.Zero;
             }
             else
             {
-                int x = Convert.ToInt32(node2.Attributes["X"].Value);
-                int y = Convert.ToInt32(node2.Attributes["Y"].Value);
+                int x = Convert.ToInt32(child.Attributes["X"].Value);
+                int y = Convert.ToInt32(child.Attributes["Y"].Value);
                 return new Point(x, y);
             }
         }
@@ -944,17 +943,17 @@ namespace GUIEngine
 
         public static Color ReadColor(XmlNode node, string name)
         {
-            XmlNode node2 = node.SelectSingleNode(name);
-            if (node2 == null)
+            XmlNode child = node.SelectSingleNode(name);
+            if (child == null)
             {
                 return Color.Black;
             }
             else
             {
-                byte r = Convert.ToByte(node2.Attributes["R"].Value);
-                byte g = Convert.ToByte(node2.Attributes["G"].Value);
-                byte b = Convert.ToByte(node2.Attributes["B"].Value);
-                byte a = Convert.ToByte(node2.Attributes["A"].Value);
+                byte r = Convert.ToByte(child.Attributes["R"].Value);
+                byte g = Convert.ToByte(child.Attributes["G"].Value);
+                byte b = Convert.ToByte(child.Attributes["B"].Value);
+                byte a = Convert.ToByte(child.Attributes["A"].Value);
                 return new Color(r, g, b, a);
             }
         }
@@ -971,14 +970,14 @@ namespace GUIEngine
 
         protected string ReadString(XmlNode node, string name)
         {
-            XmlNode node2 = node.SelectSingleNode(name);
-            if (node2 == null)
+            XmlNode child = node.SelectSingleNode(name);
+            if (child == null)
             {
                 return string.Empty;
             }
             else
             {
-                return node2.InnerText;
+                return child.InnerText;
             }
         }
 
@@ -1110,10 +1109,10 @@ namespace GUIEngine
                 File.Move(path, newPath);
             }
             // 防止不必要的后退符
-            XmlWriterSettings xDocSetting = new XmlWriterSettings();
-            xDocSetting.Indent = true;
-            xDocSetting.IndentChars = "\t";
-            XmlWriter writer = XmlWriter.Create(path, xDocSetting);
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+            settings.IndentChars = "\t";
+            XmlWriter writer = XmlWriter.Create(path, settings);
             try
             {
                 writer.WriteStartElement("HurricaneXGUI");

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 namespace GUIEngine.AnimationControl {
     public class StampAnimationControl : AnimationControl {
         public delegate void OnStamp();
-        private StampAnimationControl.OnStamp _onStamp;
+        private OnStamp _onStamp;
         private Label _page;
         private Rectangle _targetposition;
 
@@ -15,7 +15,7 @@ namespace GUIEngine.AnimationControl {
 
         private Point _targetPosition;
 
-        public StampAnimationControl(Label thelabel, Point targetposition, int targetfontsize, float totaltime, float cycletime,StampAnimationControl.OnStamp onStamp) : base(totaltime, cycletime) {
+        public StampAnimationControl(Label thelabel, Point targetposition, int targetfontsize, float totaltime, float cycletime,OnStamp onStamp) : base(totaltime, cycletime) {
             _page = thelabel;
             _onStamp = onStamp;
             thelabel.Alpha = 0;
